@@ -210,9 +210,9 @@ namespace AllaNo
                 {
                     string type;
                     string line = reader.ReadLine();
-                    // The name is the text after the last path separator in the line, minus its
-                    // first three characters.
-                    string name = Path.GetFileName(line).Substring(3);
+                    // The name is the text after the line's last '\\', '/' or ':' (the time's
+                    // colon in a listing line), minus its first three characters.
+                    string name = line.Substring(line.LastIndexOfAny(new[] { '\\', '/', ':' }) + 1).Substring(3);
                     // Each Substring offset comes from IndexOf on the full line, not on the
                     // already shortened string.
                     string dateTime = line.Substring(line.IndexOf(" ")).Substring(line.IndexOf(" ")).Substring(line.IndexOf(" "));
