@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
-public class AllaNoTests : IDisposable
+public class AllaNoTests : LocalFolder
 {
     static readonly string Url = "ftp://127.0.0.1:" + Settings.Get("FTP_PORT");
     static readonly string User = Settings.Get("FTP_USER");
@@ -12,9 +12,6 @@ public class AllaNoTests : IDisposable
     static readonly string Root = Settings.Get("FTP_ROOT");
 
     readonly AllaNo.AllaNo ftp = new AllaNo.AllaNo();
-    readonly string local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-
-    public void Dispose() => Directory.Delete(local, true);
 
     [Fact]
     public void UploadToFTP_SendsTheFile()

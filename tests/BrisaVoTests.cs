@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
-public class BrisaVoTests : IDisposable
+public class BrisaVoTests : LocalFolder
 {
     const string Host = "127.0.0.1";
     static readonly int Port = int.Parse(Settings.Get("SFTP_PORT"));
@@ -13,9 +13,6 @@ public class BrisaVoTests : IDisposable
     static readonly string Root = Settings.Get("SFTP_ROOT");
 
     readonly BrisaVo.BrisaVo sftp = new BrisaVo.BrisaVo();
-    readonly string local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-
-    public void Dispose() => Directory.Delete(local, true);
 
     [Fact]
     public void UploadToSFTP_SendsTheFile()
