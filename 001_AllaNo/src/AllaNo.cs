@@ -62,6 +62,7 @@ namespace AllaNo
                 // Getting the response completes the upload. A server rejection surfaces here as a
                 // WebException and ends up in the catch.
                 FtpWebResponse ftpUploaderResponse = (FtpWebResponse)requestFTPUploader.GetResponse();
+                ftpUploaderResponse.Close();
                 ret = "";
             }
             catch (Exception ex)
@@ -78,6 +79,8 @@ namespace AllaNo
         public string DownloadFromFTP(string _url, string _userName, string _password, string _sourceFileName, string _targetFileName, Boolean _passive)
         {
             string ret;
+            FtpWebResponse response = null;
+            FileStream fs = null;
             try
             {
                 FtpWebRequest requestFTPDownloader = (FtpWebRequest)WebRequest.Create(_url + '/' + _sourceFileName);
@@ -86,13 +89,13 @@ namespace AllaNo
                 requestFTPDownloader.UsePassive = _passive;
                 requestFTPDownloader.Credentials = new NetworkCredential(_userName, _password);
 
-                FtpWebResponse response = (FtpWebResponse)requestFTPDownloader.GetResponse();
+                response = (FtpWebResponse)requestFTPDownloader.GetResponse();
                 Stream responseStream = response.GetResponseStream();
                 byte[] buffer = new byte[2048];
 
                 // The target file is created before the first read, so a failure after this point
                 // can leave an empty or partial file.
-                FileStream fs = new FileStream(_targetFileName, FileMode.Create);
+                fs = new FileStream(_targetFileName, FileMode.Create);
                 int ReadCount = responseStream.Read(buffer, 0, buffer.Length);
                 if (buffer.Length > 10000)
                 {
@@ -115,6 +118,17 @@ namespace AllaNo
             {
                 ret = ex.Message.ToString();
             }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+                if (response != null)
+                {
+                    response.Close();
+                }
+            }
             return (ret);
         } //DownloadFromFTP
 
@@ -131,6 +145,7 @@ namespace AllaNo
                 requestDir.UsePassive = _passive;
                 requestDir.Credentials = new NetworkCredential(_userName, _password);
                 WebResponse resp = requestDir.GetResponse();
+                resp.Close();
                 return "";
             }
             catch (Exception ex)
@@ -154,6 +169,7 @@ namespace AllaNo
                 requestFileDelete.Credentials = new NetworkCredential(_userName, _password);
 
                 FtpWebResponse response = (FtpWebResponse)requestFileDelete.GetResponse();
+                response.Close();
                 return "";
             }
             catch (Exception ex)
@@ -177,6 +193,7 @@ namespace AllaNo
                 requestFileDelete.Credentials = new NetworkCredential(_userName, _password);
 
                 FtpWebResponse response = (FtpWebResponse)requestFileDelete.GetResponse();
+                response.Close();
                 return "";
             }
             catch (Exception ex)
@@ -190,13 +207,14 @@ namespace AllaNo
         /// </summary>
         public string ListDirectory(string _url, string _userName, string _password, Boolean _passive, string _outputFileName)
         {
+            FtpWebResponse response = null;
             try
             {
                 FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(_url);
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                 request.Credentials = new NetworkCredential(_userName, _password);
                 request.UsePassive = _passive;
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(responseStream);
 
@@ -266,6 +284,13 @@ namespace AllaNo
             catch (Exception ex)
             {
                 return ex.Message;
+            }
+            finally
+            {
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
 
         }  //ListDirectory
