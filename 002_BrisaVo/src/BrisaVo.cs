@@ -47,17 +47,19 @@ namespace BrisaVo
                     var key = ReadKeyFile(_certFile);
                     ci = new PrivateKeyConnectionInfo(_url, _port, _userName, new PrivateKeyFile(new MemoryStream(Encoding.ASCII.GetBytes(key))));
                 }
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                FileStream tmpFs = new FileStream(_targetFileName, FileMode.Create);
-                if (tmpFs.Length > 10000) {
-                    client.Disconnect();
-                    tmpFs.Close();
-                    return "File to large";
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    using (FileStream tmpFs = new FileStream(_targetFileName, FileMode.Create)) {
+                        if (tmpFs.Length > 10000) {
+                            client.Disconnect();
+                            tmpFs.Close();
+                            return "File to large";
+                        }
+                        client.DownloadFile(_sourceFileName, tmpFs);
+                        client.Disconnect();
+                        tmpFs.Close();
+                    }
                 }
-                client.DownloadFile(_sourceFileName, tmpFs);
-                client.Disconnect();
-                tmpFs.Close();
             } catch (Exception ex) {
                 return ex.Message;
             }
@@ -76,17 +78,19 @@ namespace BrisaVo
                     var key = ReadKeyFile(_certFile);
                     ci = new PrivateKeyConnectionInfo(_url, _port, _userName, new PrivateKeyFile(new MemoryStream(Encoding.ASCII.GetBytes(key))));
                 }
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                FileStream tmpFs = new FileStream(_sourceFileName, FileMode.Open);
-                if (tmpFs.Length > 10000) {
-                    client.Disconnect();
-                    tmpFs.Close();
-                    return "File to large";
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    using (FileStream tmpFs = new FileStream(_sourceFileName, FileMode.Open)) {
+                        if (tmpFs.Length > 10000) {
+                            client.Disconnect();
+                            tmpFs.Close();
+                            return "File to large";
+                        }
+                        client.UploadFile(tmpFs, _targetFileName);
+                        client.Disconnect();
+                        tmpFs.Close();
+                    }
                 }
-                client.UploadFile(tmpFs, _targetFileName);
-                client.Disconnect();
-                tmpFs.Close();
             } catch (Exception ex) {
                 return ex.Message;
             }
@@ -106,11 +110,12 @@ namespace BrisaVo
                 } else
                     ci = new PasswordConnectionInfo(_url, _port, _userName, _password);
                 
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                client.DeleteFile(_fileName);
-                client.Disconnect();
-                return "";
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    client.DeleteFile(_fileName);
+                    client.Disconnect();
+                    return "";
+                }
             } catch (Exception ex) {
                 return ex.Message;
             }
@@ -129,11 +134,12 @@ namespace BrisaVo
                 } else
                     ci = new PasswordConnectionInfo(_url, _port, _userName, _password);
 
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                client.DeleteDirectory(_dirName);
-                client.Disconnect();
-                return "";
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    client.DeleteDirectory(_dirName);
+                    client.Disconnect();
+                    return "";
+                }
             } catch (Exception ex) {
                 return ex.Message;
             }
@@ -152,11 +158,12 @@ namespace BrisaVo
                 } else
                     ci = new PasswordConnectionInfo(_url, _port, _userName, _password);
 
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                client.CreateDirectory(_dirName);
-                client.Disconnect();
-                return "";
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    client.CreateDirectory(_dirName);
+                    client.Disconnect();
+                    return "";
+                }
             } catch (Exception ex) {
                 return ex.Message;
             }
@@ -177,44 +184,45 @@ namespace BrisaVo
                     var key = ReadKeyFile(_certFile);
                     ci = new PrivateKeyConnectionInfo(_url, _port, _userName, new PrivateKeyFile(new MemoryStream(Encoding.ASCII.GetBytes(key))));
                 }
-                SftpClient client = new SftpClient(ci);
-                client.Connect();
-                var res = client.ListDirectory(_path);
-                client.Disconnect();
+                using (SftpClient client = new SftpClient(ci)) {
+                    client.Connect();
+                    var res = client.ListDirectory(_path);
+                    client.Disconnect();
 
-                XmlDocument xmlDocument = new XmlDocument();
-                XmlDeclaration xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null);
-                XmlElement eStruc = xmlDocument.CreateElement("Structure");
-                xmlDocument.InsertBefore(xmlDeclaration, xmlDocument.DocumentElement);
-                xmlDocument.AppendChild(eStruc);
-                foreach (SftpFile _res in res) {
-                    var eListing = xmlDocument.CreateElement("Detail");
-                    xmlDocument.DocumentElement.PrependChild(eListing);
-                    var aURL = xmlDocument.CreateElement("URL");
-                    var aURLt = xmlDocument.CreateTextNode(_url + "/" + _path);
-                    eListing.AppendChild(aURL);
-                    aURL.AppendChild(aURLt);
-                    string tmpType = "";
-                    if (_res.IsDirectory == true)
-                        tmpType = "dir";
-                    else
-                        tmpType = "file";
-                    string _date = _res.LastWriteTime.ToString();
-                    var xType = xmlDocument.CreateElement("Type");
-                    var xTypet = xmlDocument.CreateTextNode(tmpType);
-                    eListing.AppendChild(xType);
-                    xType.AppendChild(xTypet);
-                    var xName = xmlDocument.CreateElement("Name");
-                    var xNamet = xmlDocument.CreateTextNode(_res.FullName);
-                    eListing.AppendChild(xName);
-                    xName.AppendChild(xNamet);
-                    var xDate = xmlDocument.CreateElement("DateTime");
-                    var xDatet = xmlDocument.CreateTextNode(_date.Trim());
-                    eListing.AppendChild(xDate);
-                    xDate.AppendChild(xDatet);
+                    XmlDocument xmlDocument = new XmlDocument();
+                    XmlDeclaration xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null);
+                    XmlElement eStruc = xmlDocument.CreateElement("Structure");
+                    xmlDocument.InsertBefore(xmlDeclaration, xmlDocument.DocumentElement);
+                    xmlDocument.AppendChild(eStruc);
+                    foreach (SftpFile _res in res) {
+                        var eListing = xmlDocument.CreateElement("Detail");
+                        xmlDocument.DocumentElement.PrependChild(eListing);
+                        var aURL = xmlDocument.CreateElement("URL");
+                        var aURLt = xmlDocument.CreateTextNode(_url + "/" + _path);
+                        eListing.AppendChild(aURL);
+                        aURL.AppendChild(aURLt);
+                        string tmpType = "";
+                        if (_res.IsDirectory == true)
+                            tmpType = "dir";
+                        else
+                            tmpType = "file";
+                        string _date = _res.LastWriteTime.ToString();
+                        var xType = xmlDocument.CreateElement("Type");
+                        var xTypet = xmlDocument.CreateTextNode(tmpType);
+                        eListing.AppendChild(xType);
+                        xType.AppendChild(xTypet);
+                        var xName = xmlDocument.CreateElement("Name");
+                        var xNamet = xmlDocument.CreateTextNode(_res.FullName);
+                        eListing.AppendChild(xName);
+                        xName.AppendChild(xNamet);
+                        var xDate = xmlDocument.CreateElement("DateTime");
+                        var xDatet = xmlDocument.CreateTextNode(_date.Trim());
+                        eListing.AppendChild(xDate);
+                        xDate.AppendChild(xDatet);
+                    }
+                    xmlDocument.Save(_outputFileName);
+                    return "";
                 }
-                xmlDocument.Save(_outputFileName);
-                return "";
             } catch (Exception ex) {
                 return ex.Message;
             }

@@ -44,7 +44,7 @@ namespace BelvonixSFTPLib
         }
     }
 
-    public class SftpClient
+    public class SftpClient : IDisposable
     {
         private readonly Renci.SshNet.SftpClient client;
 
@@ -56,6 +56,8 @@ namespace BelvonixSFTPLib
         public void Connect() => client.Connect();
 
         public void Disconnect() => client.Disconnect();
+
+        public void Dispose() => client.Dispose();
 
         public void DownloadFile(string path, Stream output) => client.DownloadFile(path, output);
 
