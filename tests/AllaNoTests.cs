@@ -70,13 +70,18 @@ public class AllaNoTests : LocalFolder
     {
         Directory.CreateDirectory(Path.Combine(Root, "listed", "sub"));
         File.WriteAllText(Path.Combine(Root, "listed", "a.txt"), "a");
+        // An entry older than six months is listed with the year instead of the time.
+        File.WriteAllText(Path.Combine(Root, "listed", "old b.txt"), "b");
+        File.SetLastWriteTimeUtc(Path.Combine(Root, "listed", "old b.txt"), new DateTime(2020, 1, 2, 12, 0, 0, DateTimeKind.Utc));
         string output = Path.Combine(local, "list.xml");
 
         Assert.Equal("", ftp.ListDirectory(Url + "/listed", User, Password, true, output));
         var details = XDocument.Load(output).Root.Elements("Detail")
             .Select(d => (string)d.Element("URL") + " " + (string)d.Element("Type") + " " + (string)d.Element("Name"))
             .OrderBy(d => d);
-        Assert.Equal(new[] { Url + "/listed dir sub", Url + "/listed file a.txt" }, details);
+        Assert.Equal(new[] { Url + "/listed dir sub", Url + "/listed file a.txt", Url + "/listed file old b.txt" }, details);
+        Assert.Equal("Jan 02 2020", XDocument.Load(output).Root.Elements("Detail")
+            .Single(d => (string)d.Element("Name") == "old b.txt").Element("DateTime").Value);
     }
 
     [Fact]

@@ -228,15 +228,11 @@ namespace AllaNo
                 {
                     string type;
                     string line = reader.ReadLine();
-                    // The name is the text after the line's last '\\', '/' or ':' (the time's
-                    // colon in a listing line), minus its first three characters.
-                    string name = line.Substring(line.LastIndexOfAny(new[] { '\\', '/', ':' }) + 1).Substring(3);
-                    // Each Substring offset comes from IndexOf on the full line, not on the
-                    // already shortened string.
-                    string dateTime = line.Substring(line.IndexOf(" ")).Substring(line.IndexOf(" ")).Substring(line.IndexOf(" "));
-                    int Pos = dateTime.IndexOf(name);
-                    // This keeps the text between the first character and where the name starts.
-                    dateTime = dateTime.Substring(1, Pos - 1);
+                    // A listing line holds permissions, links, owner, group, size, month, day, time
+                    // or year, and the name, which keeps its own spaces.
+                    string[] fields = line.Split(new[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+                    string name = fields[8];
+                    string dateTime = fields[5] + " " + fields[6] + " " + fields[7];
                     // A listing line starting with 'd' or 'D' counts as a folder. Every other
                     // line, links included, is recorded as a file.
                     if (line[0].ToString().ToUpper() == "D")
