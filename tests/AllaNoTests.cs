@@ -76,12 +76,10 @@ public class AllaNoTests : LocalFolder
         string output = Path.Combine(local, "list.xml");
 
         Assert.Equal("", ftp.ListDirectory(Url + "/listed", User, Password, true, output));
-        var details = XDocument.Load(output).Root.Elements("Detail")
-            .Select(d => (string)d.Element("URL") + " " + (string)d.Element("Type") + " " + (string)d.Element("Name"))
-            .OrderBy(d => d);
-        Assert.Equal(new[] { Url + "/listed dir sub", Url + "/listed file a.txt", Url + "/listed file old b.txt" }, details);
-        Assert.Equal("Jan 02 2020", XDocument.Load(output).Root.Elements("Detail")
-            .Single(d => (string)d.Element("Name") == "old b.txt").Element("DateTime").Value);
+        var details = XDocument.Load(output).Root.Elements("Detail").ToList();
+        Assert.Equal(new[] { Url + "/listed dir sub", Url + "/listed file a.txt", Url + "/listed file old b.txt" },
+            details.Select(d => (string)d.Element("URL") + " " + (string)d.Element("Type") + " " + (string)d.Element("Name")).OrderBy(d => d));
+        Assert.Equal("Jan 02 2020", (string)details.Single(d => (string)d.Element("Name") == "old b.txt").Element("DateTime"));
     }
 
     [Fact]
