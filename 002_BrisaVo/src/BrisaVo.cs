@@ -1,7 +1,7 @@
 namespace BrisaVo
 {
-    using BelvonixSFTPLib;
-    using BelvonixSFTPLib.Sftp;
+    using Renci.SshNet;
+    using Renci.SshNet.Sftp;
     using System;
     using System.IO;
     using System.Runtime.InteropServices;
