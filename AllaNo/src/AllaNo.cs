@@ -67,7 +67,7 @@ namespace AllaNo
             }
             catch (Exception ex)
             {
-                ret = ex.Message.ToString();
+                ret = ex.Message;
             }
             return (ret);
         } //UploadToFTP
@@ -116,7 +116,7 @@ namespace AllaNo
             }
             catch (Exception ex)
             {
-                ret = ex.Message.ToString();
+                ret = ex.Message;
             }
             finally
             {

@@ -239,8 +239,7 @@ namespace BrisaVo
         private string ReadKeyFile(string _certFile)
         {
             using (StreamReader sr = new StreamReader(_certFile)) {
-                String line = sr.ReadToEnd();
-                return line;
+                return sr.ReadToEnd();
             }
         }
         private string RemoveURLPrefix(string _url) {
