@@ -186,13 +186,13 @@ namespace AllaNo
         {
             try
             {
-                FtpWebRequest requestFileDelete = (FtpWebRequest)WebRequest.Create(_url + '/' + _dirName);
-                requestFileDelete.Method = System.Net.WebRequestMethods.Ftp.RemoveDirectory;
-                requestFileDelete.UseBinary = true;
-                requestFileDelete.UsePassive = _passive;
-                requestFileDelete.Credentials = new NetworkCredential(_userName, _password);
+                FtpWebRequest requestDirDelete = (FtpWebRequest)WebRequest.Create(_url + '/' + _dirName);
+                requestDirDelete.Method = System.Net.WebRequestMethods.Ftp.RemoveDirectory;
+                requestDirDelete.UseBinary = true;
+                requestDirDelete.UsePassive = _passive;
+                requestDirDelete.Credentials = new NetworkCredential(_userName, _password);
 
-                FtpWebResponse response = (FtpWebResponse)requestFileDelete.GetResponse();
+                FtpWebResponse response = (FtpWebResponse)requestDirDelete.GetResponse();
                 response.Close();
                 return "";
             }
